@@ -1,0 +1,9 @@
+namespace Keysight.InstrumentServices.Common.Domain
+{
+    /// <summary>
+    /// Identifies a connector; callers cast the connector number to it.
+    /// </summary>
+    public enum ConnectorId : uint
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Keysight.InstrumentServices.Common.Domain
+{
+    /// <summary>
+    /// The configuration entry of a Head.
+    /// </summary>
+    public class Head : Instrument
+    {
+    }
+}
