@@ -2,7 +2,7 @@ using System.IO;
 using Keysight.InstrumentServices.Common.Domain;
 using Xunit;
 
-namespace Keysight.InstrumentServices.RFManager.Tests
+namespace Tests
 {
     public class DomainTests
     {
