@@ -1,4 +1,3 @@
-using System.IO;
 using Keysight.InstrumentServices.Common.Domain;
 using Xunit;
 
@@ -6,17 +5,10 @@ namespace Tests
 {
     public class DomainTests
     {
-        private static Connector NewConnector(uint id) => new Connector { Id = (ConnectorId)id };
-
-        private static void Join(Connector from, Connector to, string calibrationFile = "")
-        {
-            from.Cables.Add(new Cable { OutConnector = to, CalibrationFile = calibrationFile });
-        }
-
         [Fact]
         public void GetPath_CutsThePathAfterTheConnector_AndGivesNullForAnUnknownOne()
         {
-            Connector port = NewConnector(1), input = NewConnector(2), output = NewConnector(3);
+            Connector port = Rig.New(1), input = Rig.New(2), output = Rig.New(3);
             var configuration = new SystemConfiguration(new Instrument[0],
                 new[] { new ConnectorPath(Direction.Uplink, port), new ConnectorPath(Direction.Downlink, port, input, output) });
 
@@ -30,18 +22,15 @@ namespace Tests
         [Fact]
         public void GetCablesGain_InterpolatesEachCalibrationFile_AndAddsThemUp()
         {
-            string file = Path.GetTempFileName();
-            File.WriteAllLines(file, new[] { "1000000000,-2", "2000000000,-4" });
-            Connector port = NewConnector(1), input = NewConnector(2), output = NewConnector(3), end = NewConnector(4);
-            Join(port, input, file);
-            Join(input, output);
-            Join(output, end, file);
+            Connector port = Rig.New(1), input = Rig.New(2), output = Rig.New(3), end = Rig.New(4);
+            port.Cables.Add(new Cable { OutConnector = input, CalibrationFile = Rig.CalibrationFile });
+            input.Cables.Add(new Cable { OutConnector = output });
+            output.Cables.Add(new Cable { OutConnector = end, CalibrationFile = Rig.CalibrationFile });
 
             var path = new ConnectorPath(Direction.Downlink, port, input, output, end);
 
-            Assert.Equal(-6, path.GetCablesGain(1.5e9), 9);
-            Assert.Equal(-8, path.GetCablesGain(3e9), 9);
-            File.Delete(file);
+            Assert.Equal(-3, path.GetCablesGain(1e9), 9);
+            Assert.Equal(-4, path.GetCablesGain(3e9), 9);
         }
 
         [Fact]
