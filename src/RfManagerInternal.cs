@@ -107,9 +107,9 @@ namespace Keysight.InstrumentServices.RFManager
             // Each inverting stage flips the spectrum, so two inversions cancel; XOR gives the net
             // result.
             bool result = false;
-            // Unlike the frequency walk, this loop runs in path order; only the parity of
-            // inversions matters, so order does not change the result.
-            foreach (var component in GetComponents(path))
+            // Like the frequency walk, this loop runs from the far end back toward the source, so
+            // each component is asked with its own output connector.
+            foreach (var component in GetComponents(path).Reverse())
             {
                 result ^= component.IsSpectrumInverted(last, direction, frequency);
                 connectors.RemoveAll(c => component.Connectors.Contains(c));

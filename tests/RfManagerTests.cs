@@ -75,6 +75,16 @@ namespace Tests
             Assert.True(rig.Manager.IsSpectrumInverter(rig.HeadExternal.Id, 1e9, Direction.Uplink));
             Assert.False(rig.Manager.IsSpectrumInverter(rig.HeadExternal.Id, 1.3e9, Direction.Downlink));
             Assert.Equal(0, rig.Manager.GetPathGain(rig.HeadExternal.Id, Direction.Downlink));
+
+            // Each component on the path is asked with its own output connector.
+            var log = new List<string>();
+            var downlink = new RfManagerInternal(Direction.Downlink)
+            {
+                Configuration = rig.Configuration,
+                Components = new IInstrumentComponent[] { new Recorder("propsim", log) { Connectors = rig.Propsim.Connectors }, rig.Head },
+            };
+            Assert.True(downlink.IsSpectrumInverter(rig.HeadExternal.Id, 1e9));
+            Assert.Equal(new[] { $"propsim.IsSpectrumInverted {rig.PropsimOut.Id}" }, log);
         }
 
         [Fact]
@@ -190,7 +200,7 @@ namespace Tests
             Assert.True(rig.Head.TemperatureCompensation[rig.HeadExternal.Id]);
         }
 
-        /// <summary>Records the lifecycle calls it gets.</summary>
+        /// <summary>Records the lifecycle and spectrum inversion calls it gets.</summary>
         private class Recorder : IInstrumentComponent
         {
             private readonly string name;
@@ -200,8 +210,12 @@ namespace Tests
 
             public bool IsConnected => false;
             public event InstrumentStateChangedEventHandler StateChanged { add { } remove { } }
-            public IReadOnlyCollection<Connector> Connectors => new Connector[0];
-            public bool IsSpectrumInverted(Connector connector, Direction direction, double frequency) => false;
+            public IReadOnlyCollection<Connector> Connectors { get; set; } = new Connector[0];
+            public bool IsSpectrumInverted(Connector connector, Direction direction, double frequency)
+            {
+                log.Add($"{name}.IsSpectrumInverted {connector.Id}");
+                return false;
+            }
             public void Configure(Connector connector, Direction direction, double frequency, double power, double papr) { }
             public void Configure(Connector connector, Direction direction, double frequency, double power, double papr, int headPort, string connectorPath) { }
             public double GetInputFrequency(Connector connector, Direction direction, double frequency) => frequency;
