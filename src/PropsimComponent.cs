@@ -12,7 +12,7 @@ namespace Keysight.InstrumentServices.RFManager
     /// </summary>
     public class PropsimComponent : IPropsimComponent
     {
-        #region private memebers
+        #region private members
 
         private readonly Propsim propsim;
         private readonly IHeadComponent headComponent;
@@ -64,7 +64,7 @@ namespace Keysight.InstrumentServices.RFManager
             // The upper bound is the stored maximum output power for this connector, so
             // SetMaximumOutputPower must run first or this throws ArgumentException; the lower
             // bound is fixed at -110.
-            if (false == Range<double>.IsIn(power, -110, GetMaximumOutputPower(connector.Id)))
+            if (false == Range<double>.IsIn(power, -110, maximumPower))
             {
                 throw new ArgumentOutOfRangeException(nameof(power),
                   $"Target power cannot be achieved on propsim. Power range = [-110..{maximumPower}]");

@@ -38,8 +38,7 @@ namespace Keysight.InstrumentServices.RFManager
                 throw new ArgumentNullException(nameof(internalCompensation));
             }
             this.configuration = configuration;
-            var comps = components?.ToList() ?? throw new ArgumentNullException(nameof(components));
-            Components = comps;
+            Components = components?.ToList() ?? throw new ArgumentNullException(nameof(components));
             internalAlignment = new InternalAlignment();
 
             // Both direction managers share one InternalAlignment and the same component list, so

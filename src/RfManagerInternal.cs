@@ -359,7 +359,7 @@ namespace Keysight.InstrumentServices.RFManager
 
         private bool IsCorrectionSetActive(ConnectorId connector)
         {
-            bool gain = false;
+            bool active = false;
             // Correction sets count only while the compensation system state is on.
             if (InternalCompensation.GetSystemState())
             {
@@ -368,7 +368,7 @@ namespace Keysight.InstrumentServices.RFManager
                 {
                     Logger.Debug(
                         $"{connector} has internal correction set(s) {string.Join(",", correctionSetActive)}");
-                    gain = true;
+                    active = true;
                 }
                 else
                 {
@@ -376,7 +376,7 @@ namespace Keysight.InstrumentServices.RFManager
                         $"There is not any downlink internal correction set active for {connector}");
                 }
             }
-            return gain;
+            return active;
         }
 
         private static double GetPeakAveragePowerRatio(IEnumerable<Signal> signals)
