@@ -1,4 +1,4 @@
-// Describes a small system, hands its components to RfManager and runs each job once.
+// Describes a small system, hands its components to RfManager and calls each of its operations once.
 using System;
 using System.IO;
 using Devices;
